@@ -196,7 +196,7 @@ namespace AlneDex.Database.Marketplace.Migration.LotName.Updater
                 Directory.CreateDirectory(migrationDirectory);
             }
 
-            var fullusername = string.Format(@"{0}\{1}.txt", migrationDirectory, fileName);
+            var fullusername = Path.Combine(migrationDirectory, string.Format("{0}.txt", fileName));
 
             if (!File.Exists(fullusername))
             {
