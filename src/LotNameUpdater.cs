@@ -23,9 +23,10 @@ namespace AlneDex.Database.Marketplace.Migration.LotName.Updater
         /// </summary>
         static void Main(string[] args)
         {
+            TextWriter tw = null;
             try
             {
-                TextWriter tw = new CustomTextWriter(new TextWriter[] { Console.Out, CreateWriterInWorkingDirectory("LotNameUpdaterLog") });
+                tw = new CustomTextWriter(new TextWriter[] { Console.Out, CreateWriterInWorkingDirectory("LotNameUpdaterLog") });
                 DateTime initDate = DateTime.Now;
                 // CHUNK_SIZE falls back to 1000 when missing. A value that is not a number throws
                 // FormatException here.
@@ -38,9 +39,10 @@ namespace AlneDex.Database.Marketplace.Migration.LotName.Updater
             }
             catch (Exception ex)
             {
-                // Prints the full exception chain to the console only, then rethrows so the
-                // process still ends in failure.
+                // Prints the full exception chain to the console only, flushes what the log
+                // file holds so far, then rethrows so the process still ends in failure.
                 Console.WriteLine(ex.GetAllMessagesAndStackTrace());
+                tw?.Flush();
                 throw;
             }
         }
@@ -62,7 +64,9 @@ namespace AlneDex.Database.Marketplace.Migration.LotName.Updater
             awardContractdados.HasMoreEntities = true;
 
             // All chunks run inside one ambient transaction with a one hour timeout. Past that
-            // hour, or if anything throws, every saved chunk is rolled back together.
+            // hour, or if anything throws, every saved chunk is rolled back together. The
+            // machine wide maximum (ten minutes by default) would cap that hour, so it is raised.
+            TransactionManager.MaximumTimeout = new TimeSpan(1, 0, 0);
             using (var transactionScope = new TransactionScope(TransactionScopeOption.Required, new TransactionOptions() { IsolationLevel = IsolationLevel.ReadCommitted, Timeout = new TimeSpan(1, 0, 0) }))
             {
                 // Turns off business transaction log persistence for this run. This is a static
