@@ -102,8 +102,7 @@ namespace AlneDex.Database.Marketplace.Migration.LotName.Updater
                                 }
                             }
 
-                            PagedList<GetLotNameThroughtAwardSupplierReportsByContractsUIQueryResultSet> AwardSupplierReportResult = new Fenlalio.CommonLibrary.Entities.PagedList<AlneDex.Entities.Marketplace.Tendering.GetLotNameThroughtAwardSupplierReportsByContractsUIQueryResultSet>();
-                            AwardSupplierReportResult = AwardSupplierReportGenerated.Repository.GetLotNameThroughtAwardSupplierReportsByContractsUI(listLikes);
+                            PagedList<GetLotNameThroughtAwardSupplierReportsByContractsUIQueryResultSet> AwardSupplierReportResult = AwardSupplierReportGenerated.Repository.GetLotNameThroughtAwardSupplierReportsByContractsUI(listLikes);
 
                             if (AwardSupplierReportResult != null && AwardSupplierReportResult.Count > 0)
                             {
@@ -111,30 +110,20 @@ namespace AlneDex.Database.Marketplace.Migration.LotName.Updater
 
                                 foreach (var awardContractDetail in awardContractdados)
                                 {
-                                    AwardContractDetail newAwardContractDetail = new AlneDex.Entities.Community.Tendering.AwardContractDetail();
-                                    GetLotNameThroughtAwardSupplierReportsByContractsUIQueryResultSet awardSupplierReportQueryResult = new GetLotNameThroughtAwardSupplierReportsByContractsUIQueryResultSet();
-
                                     // When several report rows share a contract identifier, the
                                     // first one wins.
-                                    awardSupplierReportQueryResult = AwardSupplierReportResult.FirstOrDefault(x => x.ContractUniqueIdentifier == awardContractDetail.ContractUniqueIdentifier);
+                                    GetLotNameThroughtAwardSupplierReportsByContractsUIQueryResultSet awardSupplierReportQueryResult = AwardSupplierReportResult.FirstOrDefault(x => x.ContractUniqueIdentifier == awardContractDetail.ContractUniqueIdentifier);
 
                                     // Only rows whose LotName is still empty are filled, so
                                     // running the job again leaves names already written as they
                                     // are.
                                     if (awardSupplierReportQueryResult != null && !string.IsNullOrEmpty(awardSupplierReportQueryResult.LotName) && !string.IsNullOrEmpty(awardSupplierReportQueryResult.ContractUniqueIdentifier) && string.IsNullOrEmpty(awardContractDetail.LotName))
                                     {
-                                        string lotName = awardSupplierReportQueryResult.LotName;
-                                        string newContractUniqueIdentifier = awardSupplierReportQueryResult.ContractUniqueIdentifier;
-
                                         tw.WriteLine(string.Format("AwardContractDetail id:{0} - ACD_ContractUniqueIdentifier:{1} - Returned_ContractUniqueIdentifier:{2} - LotName:{3} | {4}\n", awardContractDetail.Id, awardContractDetail.ContractUniqueIdentifier, awardSupplierReportQueryResult.ContractUniqueIdentifier, awardSupplierReportQueryResult.LotName, awardContractdados.TotalCount));
-                                        awardContractDetail.LotName = lotName;
-
-                                        // The loaded entity itself is changed and saved. The new
-                                        // instance made above is thrown away.
-                                        newAwardContractDetail = awardContractDetail;
+                                        awardContractDetail.LotName = awardSupplierReportQueryResult.LotName;
 
                                         //Adicionar Objeto na lista
-                                        chunkAwardContractDetailsDados.Add(newAwardContractDetail);
+                                        chunkAwardContractDetailsDados.Add(awardContractDetail);
                                     }
                                     else
                                     {
