@@ -189,14 +189,14 @@ namespace AlneDex.Database.Marketplace.Migration.LotName.Updater
                 Directory.CreateDirectory(migrationDirectory);
             }
 
-            var fullusername = Path.Combine(migrationDirectory, string.Format("{0}.txt", fileName));
+            var fullFileName = Path.Combine(migrationDirectory, string.Format("{0}.txt", fileName));
 
-            if (!File.Exists(fullusername))
+            if (!File.Exists(fullFileName))
             {
-                return File.CreateText(fullusername);
+                return File.CreateText(fullFileName);
             }
 
-            return new StreamWriter(fullusername, false);
+            return new StreamWriter(fullFileName, false);
         }
     }
 }
