@@ -52,8 +52,7 @@ namespace AlneDex.Database.Marketplace.Migration.LotName.Updater
         static void UpdateContractUniqueIdentifiers(int chunkSize, TextWriter tw)
         {
             // Each loop pass asks for the rows from rowNum to rowNum plus chunkSize. With
-            // chunkSize 1000 that is 1 to 1001, then 1001 to 1011 less 10, that is 1001 to 2001,
-            // and so on.
+            // chunkSize 1000 that is 1 to 1001, then 1001 to 2001, and so on.
             var rowNum = 1;
             var lineCounter = 1;
             var totalLoaded = 0;
@@ -73,7 +72,7 @@ namespace AlneDex.Database.Marketplace.Migration.LotName.Updater
                 // setting, so it holds for the rest of the process.
                 BusinessTransaction.PersistLog = false;
                 string Entity = typeof(AwardContractDetail).FullName;
-                ApplicationInfo app = new ApplicationInfo { ClientApplicationName = Fenlalio.CommonLibrary.Common.CommonSettings.ApplicationName, ClientApplicationDateTime = System.DateTime.Now };
+                ApplicationInfo app = new ApplicationInfo { ClientApplicationName = CommonSettings.ApplicationName, ClientApplicationDateTime = DateTime.Now };
                 using (var transaction = new BusinessTransaction(Entity, app, new SessionInfo { ResponsibleUser = "SYSTEM", LoggedCompanyCode = "Fenlalio", CultureCode = System.Globalization.CultureInfo.CurrentCulture.Name }, new ProcessInfo(), false))
                 {
                     while (awardContractdados.HasMoreEntities)
@@ -106,7 +105,7 @@ namespace AlneDex.Database.Marketplace.Migration.LotName.Updater
 
                             if (AwardSupplierReportResult != null && AwardSupplierReportResult.Count > 0)
                             {
-                                EntityList<AwardContractDetail> chunkAwardContractDetailsDados = new Fenlalio.CommonLibrary.Entities.EntityList<AlneDex.Entities.Community.Tendering.AwardContractDetail>();
+                                EntityList<AwardContractDetail> chunkAwardContractDetailsDados = new EntityList<AwardContractDetail>();
 
                                 foreach (var awardContractDetail in awardContractdados)
                                 {
