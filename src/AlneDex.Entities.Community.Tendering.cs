@@ -36,8 +36,8 @@ namespace AlneDex.Entities.Community.Tendering
             {
                 using (var command = new NpgsqlCommand("SELECT Id, ContractUniqueIdentifier, LotName FROM (SELECT *, ROW_NUMBER() OVER (ORDER BY Id) AS RowNumber FROM AwardContractDetail) numbered WHERE RowNumber >= @fromRow AND RowNumber < @toRow AND (LotName IS NULL OR LotName = '') ORDER BY Id", connection))
                 {
-                    command.Parameters.AddWithValue("fromRow", (long)fromRow);
-                    command.Parameters.AddWithValue("toRow", (long)toRow);
+                    command.Parameters.AddWithValue("fromRow", fromRow);
+                    command.Parameters.AddWithValue("toRow", toRow);
                     using (var reader = command.ExecuteReader())
                     {
                         while (reader.Read())
