@@ -65,8 +65,9 @@ namespace AlneDex.Database.Marketplace.Migration.LotName.Updater
             // All chunks run inside one ambient transaction with a one hour timeout. Past that
             // hour, or if anything throws, every saved chunk is rolled back together. The
             // machine wide maximum (ten minutes by default) would cap that hour, so it is raised.
-            TransactionManager.MaximumTimeout = new TimeSpan(1, 0, 0);
-            using (var transactionScope = new TransactionScope(TransactionScopeOption.Required, new TransactionOptions() { IsolationLevel = IsolationLevel.ReadCommitted, Timeout = new TimeSpan(1, 0, 0) }))
+            var transactionTimeout = new TimeSpan(1, 0, 0);
+            TransactionManager.MaximumTimeout = transactionTimeout;
+            using (var transactionScope = new TransactionScope(TransactionScopeOption.Required, new TransactionOptions() { IsolationLevel = IsolationLevel.ReadCommitted, Timeout = transactionTimeout }))
             {
                 // Turns off business transaction log persistence for this run. This is a static
                 // setting, so it holds for the rest of the process.
